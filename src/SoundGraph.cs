@@ -474,11 +474,9 @@ namespace DShowPlay
         /// <returns>True or False</returns>
         public bool IsWindowsMediaFile(string strFile)
         {
-            string ext = Path.GetExtension(strFile);
+            string ext = Path.GetExtension(strFile).ToLowerInvariant();
             switch (ext)
             {
-                // The comparison is case-sensitive, so ".WMA" is not matched and goes through
-                // RenderFile.
                 case ".asf":
                     return true;
                 case ".wma":
