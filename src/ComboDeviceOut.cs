@@ -128,6 +128,7 @@ namespace DShowPlay
                 Marshal.ReleaseComObject(IMonikerList[i]);
             }
             IMonikerList.Clear();
+            DeviceList.Clear();
         }
 
         /// <summary>
@@ -137,6 +138,7 @@ namespace DShowPlay
         {
             object comObj = null;
             IEnumMoniker iEnumMoniker = null;
+            IMoniker[] iMonikers = new IMoniker[1];
 
             // Any failure ends enumeration silently. Devices read before it stay in both lists,
             // and a device whose name cannot be read is not added.
@@ -158,7 +160,6 @@ namespace DShowPlay
                     Marshal.ThrowExceptionForHR(hr);
 
                 // get devices and add to the combobox
-                IMoniker[] iMonikers = new IMoniker[1];
                 // A null fetched-count pointer is allowed because only one moniker is requested
                 // per call.
                 IntPtr cFetched = IntPtr.Zero;
@@ -210,6 +211,10 @@ namespace DShowPlay
                 if (iEnumMoniker != null)
                     Marshal.ReleaseComObject(iEnumMoniker);
                 iEnumMoniker = null;
+
+                // A moniker whose device was not added is released here.
+                if ((iMonikers[0] != null) && !IMonikerList.Contains(iMonikers[0]))
+                    Marshal.ReleaseComObject(iMonikers[0]);
             }
         }
 

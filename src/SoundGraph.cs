@@ -183,7 +183,8 @@ namespace DShowPlay
                     Marshal.ThrowExceptionForHR(hr);
             }
             catch (Exception exception)
-            {                
+            {
+                hr = Marshal.GetHRForException(exception);
             }
             finally
             {
@@ -195,8 +196,8 @@ namespace DShowPlay
                     Marshal.ReleaseComObject(iFileSourceFilter);
                 iFileSourceFilter = null;
             }
-            // When a step fails, hr still holds that step's failing code, which RenderSongFile
-            // turns back into an exception.
+            // When a step fails or throws, hr holds its failing code, which RenderSongFile turns
+            // back into an exception.
             return hr;
         }
 

@@ -179,6 +179,17 @@ namespace DShowPlay.Tests
 
             Assert.True(Open(asf));
             Assert.False(Open(WriteWav("wave.wma", 1)));
+
+            // Without the reader the file is refused.
+            Environment.SetEnvironmentVariable("OLE32_STANDIN_UNREGISTERED", "WMAsfReader");
+            try
+            {
+                Assert.False(Open(asf));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OLE32_STANDIN_UNREGISTERED", null);
+            }
         }
 
         [Fact]

@@ -696,14 +696,22 @@ struct RunningObjectTable : IRunningObjectTable
 
 // ---- exports ----
 
+// A class named in OLE32_STANDIN_UNREGISTERED counts as not registered, as on a Windows
+// without it.
+static bool Registered(const char* name)
+{
+    const char* missing = getenv("OLE32_STANDIN_UNREGISTERED");
+    return !missing || !strstr(missing, name);
+}
+
 extern "C" HRESULT CoCreateInstance(const GUID& rclsid, IUnknown* pUnkOuter, uint32_t, const GUID& riid, void** ppv)
 {
     *ppv = nullptr;
     if (pUnkOuter) return CLASS_E_NOAGGREGATION;
     IUnknown* object;
-    if (rclsid == CLSID_FilterGraph) object = (IGraphBuilder*)new FilterGraph();
-    else if (rclsid == CLSID_WMAsfReader) object = (IBaseFilter*)new AsfReader();
-    else if (rclsid == CLSID_SystemDeviceEnum) object = new DeviceEnum();
+    if (rclsid == CLSID_FilterGraph && Registered("FilterGraph")) object = (IGraphBuilder*)new FilterGraph();
+    else if (rclsid == CLSID_WMAsfReader && Registered("WMAsfReader")) object = (IBaseFilter*)new AsfReader();
+    else if (rclsid == CLSID_SystemDeviceEnum && Registered("SystemDeviceEnum")) object = new DeviceEnum();
     else return REGDB_E_CLASSNOTREG;
     HRESULT hr = object->QueryInterface(riid, ppv);
     object->Release();
