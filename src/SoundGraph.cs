@@ -238,7 +238,7 @@ namespace DShowPlay
                     // S_FALSE (1) after the last pin ends the loop, and it counts as success in
                     // the returned code.
                     hr = iEnumPins.Next(1, iPins, out cFetched);
-                    if (hr != 0)  // failed
+                    if (hr != S_OK)  // failed
                         break;
                     if (iPins[0] == null) // failed
                         break;
@@ -361,7 +361,7 @@ namespace DShowPlay
 
             int hr;
 
-            if (_iMediaControl == null) return; ;
+            if (_iMediaControl == null) return;
 
             // Blocks for up to 500 ms until the graph finishes its transition; the state it
             // returns is not used.
